@@ -5,6 +5,8 @@
 ///////////////////////////////////////////////////////////////////////
 
 using System;
+using System.Collections;
+using System.Configuration;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
@@ -19,11 +21,11 @@ namespace PCServer
         {
             try
             {
-                TcpServerChannel serverChannelObj = new TcpServerChannel("receiver", 8085);
+                TcpServerChannel serverChannelObj = new TcpServerChannel(ChannelProperties("receiver", 8085), null);
                 ChannelServices.RegisterChannel(serverChannelObj,false);
                 RemotingConfiguration.RegisterActivatedServiceType(typeof(QueueObject));
 
-               TcpServerChannel serverChannelObj1 = new TcpServerChannel("syncreceiver", 9000);
+               TcpServerChannel serverChannelObj1 = new TcpServerChannel(ChannelProperties("syncreceiver", 9000), null);
                ChannelServices.RegisterChannel(serverChannelObj1,false);
                RemotingConfiguration.RegisterActivatedServiceType(typeof(HashtableObject));
 
@@ -34,6 +36,18 @@ namespace PCServer
                return false;
             }
             return true;
+        }
+
+        // The address a channel listens on and hands to its clients (bindTo, machineName)
+        // comes from the appSettings of PCServer.exe.config.
+        static IDictionary ChannelProperties(string name, int port)
+        {
+            Hashtable props = new Hashtable();
+            props["name"] = name;
+            props["port"] = port;
+            foreach (string key in ConfigurationManager.AppSettings.AllKeys)
+                props[key] = ConfigurationManager.AppSettings[key];
+            return props;
         }
 
         [STAThreadAttribute]

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -44,8 +45,9 @@ class server
    Console.WriteLine("===================================================");
    Encoding encoding = Encoding.ASCII;
    Thread.CurrentThread.CurrentCulture=System.Globalization.CultureInfo.InvariantCulture;
-   // Establish the local endpoint for the socket.
-   IPHostEntry ipHostInfo = Dns.Resolve(Dns.GetHostName());
+   // Establish the local endpoint for the socket, at the address of HostName from
+   // socketCommserver.exe.config, or of this host's name where that is not set.
+   IPHostEntry ipHostInfo = Dns.Resolve(ConfigurationManager.AppSettings["HostName"] ?? Dns.GetHostName());
    IPAddress ipAddress = ipHostInfo.AddressList[0];
    IPEndPoint localEndPoint = new IPEndPoint(ipAddress, 9000);
 
