@@ -1,0 +1,66 @@
+using System;
+using System.Net.Sockets;
+using System.Runtime.Remoting.Activation;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+  public class PCServerTests
+  {
+    static PCServerTests()
+    {
+      ChannelServices.RegisterChannel(new TcpClientChannel(), false);
+    }
+
+    static T Activate<T>(string url)
+    {
+      return (T)Activator.CreateInstance(typeof(T), null, new object[] { new UrlAttribute(url) });
+    }
+
+    [Fact]
+    public void RemotingServerRelaysQueuedMessagesToTheClient()
+    {
+      using (Programs server = new Programs("007_PCServer/src/PCServer/PCServer.exe", ""))
+      {
+        server.WaitFor("Server blocking for messages");
+        PCServer.QueueObject queue = Activate<PCServer.QueueObject>("tcp://localhost:8085");
+        PCServer.HashtableObject table = Activate<PCServer.HashtableObject>("tcp://localhost:9000");
+
+        queue.PostMessage("relayed");
+        string reply = "";
+        for (int i = 0; i < 100 && reply == ""; ++i, Thread.Sleep(50))
+          reply = table.GetMessage("client");
+        Assert.Equal("relayed", reply);
+
+        queue.PostMessage("quit");
+        Assert.True(server.WaitForExit(10), server.Output);
+        Assert.Contains("Posted Result to Hashtable", server.Output);
+      }
+    }
+
+    [Fact]
+    public void SocketServerSendsBackWhatItReceived()
+    {
+      using (Programs server = new Programs("007_PCServer/src/socketCommserver/socketCommserver.exe", ""))
+      {
+        server.WaitFor("Waiting for a connection...");
+        using (TcpClient client = new TcpClient("localhost", 9000))
+        {
+          NetworkStream stream = client.GetStream();
+          stream.Write(new byte[] { (byte)'h', (byte)'i' }, 0, 2);
+          byte[] reply = new byte[800000];
+          int total = 0;
+          for (int n; (n = stream.Read(reply, total, reply.Length - total)) > 0; )
+            total += n;
+          Assert.Equal(768000, total);
+          Assert.Equal((byte)'h', reply[0]);
+          Assert.Equal((byte)'i', reply[1]);
+          Assert.Equal(0, reply[2]);
+        }
+      }
+    }
+  }
+}

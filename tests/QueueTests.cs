@@ -1,0 +1,46 @@
+using System;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+  public class QueueTests
+  {
+    static void AssertDeQBlocksUntilEnQ(Func<string> deQ, Action<string> enQ)
+    {
+      string taken = null;
+      Thread reader = new Thread(() => taken = deQ());
+      reader.Start();
+      Assert.False(reader.Join(300));
+      enQ("first");
+      Assert.True(reader.Join(5000));
+      Assert.Equal("first", taken);
+    }
+
+    [Fact]
+    public void DeQBlocksUntilAnEnQ()
+    {
+      BlockingQ.BlockingQueue messengerQ = new BlockingQ.BlockingQueue();
+      AssertDeQBlocksUntilEnQ(messengerQ.deQ, messengerQ.enQ);
+      PCServer.BlockingQueue serverQ = new PCServer.BlockingQueue();
+      AssertDeQBlocksUntilEnQ(serverQ.deQ, serverQ.enQ);
+    }
+
+    [Fact]
+    public void PollTakesAMessageOnce()
+    {
+      PCServer.PCHashTable table = new PCServer.PCHashTable();
+      table.insert("poll-once", "reply");
+      Assert.Equal("reply", table.poll("poll-once"));
+      Assert.Equal("", table.poll("poll-once"));
+    }
+
+    [Fact]
+    public void ParseOfAnInvalidMessageThrows()
+    {
+      string bad = "<msg des=\"127.0.0.1:2049\"><text>body</msg>";
+      Exception ex = Assert.Throws<Exception>(() => new Messenger.Msg().Parse(bad));
+      Assert.Equal("invalid message: " + bad, ex.Message);
+    }
+  }
+}
