@@ -85,6 +85,7 @@ namespace Tests
     {
       if (!process.HasExited)
         process.Kill();
+      process.WaitForExit();
       process.Dispose();
     }
   }
