@@ -42,6 +42,24 @@ namespace Tests
     }
 
     [Fact]
+    public void ClientReceivesTheServersReplyAndQuitEndsTheServer()
+    {
+      using (Programs server = new Programs("007_PCServer/src/PCServer/PCServer.exe", ""))
+      {
+        server.WaitFor("Server blocking for messages");
+        using (Programs client = new Programs("008_Client/Client.exe", "hello"))
+        {
+          Assert.Matches("Message received from server\n+TIme elapsed : [1-9]\\d* microseconds",
+            client.WaitFor(" microseconds").Replace("\r", ""));
+          client.WriteLine("");
+          Assert.True(client.WaitForExit(10), client.Output);
+        }
+        using (new Programs("008_Client/Client.exe", "quit"))
+          Assert.True(server.WaitForExit(10), server.Output);
+      }
+    }
+
+    [Fact]
     public void SocketServerSendsBackWhatItReceived()
     {
       using (Programs server = new Programs("007_PCServer/src/socketCommserver/socketCommserver.exe", ""))
