@@ -18,7 +18,7 @@ namespace Tests
     static readonly DirectoryInfo TestOutput =
       new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
     static readonly string Configuration = TestOutput.Parent.Name;
-    static readonly string Root = TestOutput.Parent.Parent.Parent.Parent.FullName;
+    internal static readonly string Root = TestOutput.Parent.Parent.Parent.Parent.FullName;
 
     readonly Process process;
     readonly StringBuilder output = new StringBuilder();
