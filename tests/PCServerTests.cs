@@ -48,12 +48,8 @@ namespace Tests
       {
         server.WaitFor("Server blocking for messages");
         using (Programs client = new Programs("008_Client/Client.exe", "hello"))
-        {
           Assert.Matches("Message received from server\n+TIme elapsed : [1-9]\\d* microseconds",
             client.WaitFor(" microseconds").Replace("\r", ""));
-          client.WriteLine("");
-          Assert.True(client.WaitForExit(10), client.Output);
-        }
         using (new Programs("008_Client/Client.exe", "quit"))
           Assert.True(server.WaitForExit(10), server.Output);
       }

@@ -47,9 +47,11 @@ namespace Tests
         MeasurePanel.MeasurePanel incoming = Panel<MeasurePanel.MeasurePanel>(form, "measurePanel2");
 
         Click(listener, "Listen");
-        PumpUntil(() => listener.status == "accepting connections");
-        Click(connection, "Connect");
-        PumpUntil(() => connection.status == "connected to localhost");
+        PumpUntil(() =>
+        {
+          Click(connection, "Connect");
+          return connection.status == "connected to localhost";
+        });
         outgoing.Controls[0].Controls.OfType<NumericUpDown>().First().Value = 2;
         Click(outgoing, "Start a Sender");
         Click(incoming, "Start a Receiver");

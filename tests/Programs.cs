@@ -32,7 +32,7 @@ namespace Tests
       process.StartInfo = new ProcessStartInfo("mono", "\"" + path + "\" " + args)
       {
         UseShellExecute = false,
-        RedirectStandardInput = true,
+        RedirectStandardInput = true,  // kept open, as a terminal would
         RedirectStandardOutput = true,
         RedirectStandardError = true,
         WorkingDirectory = Path.GetDirectoryName(path),
@@ -67,8 +67,6 @@ namespace Tests
     }
 
     public string Output { get { lock (output) return output.ToString(); } }
-
-    public void WriteLine(string line) { process.StandardInput.WriteLine(line); process.StandardInput.Flush(); }
 
     /// <summary>Waits until the output holds text, and returns the output.</summary>
     public string WaitFor(string text, int seconds = 20)
