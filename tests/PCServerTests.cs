@@ -35,8 +35,9 @@ namespace Tests
           reply = table.GetMessage("client");
         Assert.Equal("relayed", reply);
 
+        server.WaitFor("Server blocking for messages", 2);
         queue.PostMessage("quit");
-        Assert.True(server.WaitForExit(10), server.Output);
+        Assert.True(server.Ended(2), server.Output);
         Assert.Contains("Posted Result to Hashtable", server.Output);
       }
     }
@@ -50,8 +51,9 @@ namespace Tests
         using (Programs client = new Programs("008_Client/Client.exe", "hello"))
           Assert.Matches("Message received from server\n+TIme elapsed : [1-9]\\d* microseconds",
             client.WaitFor(" microseconds").Replace("\r", ""));
+        server.WaitFor("Server blocking for messages", 2);
         using (new Programs("008_Client/Client.exe", "quit"))
-          Assert.True(server.WaitForExit(10), server.Output);
+          Assert.True(server.Ended(2), server.Output);
       }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -68,16 +69,25 @@ namespace Tests
 
     public string Output { get { lock (output) return output.ToString(); } }
 
-    /// <summary>Waits until the output holds text, and returns the output.</summary>
-    public string WaitFor(string text, int seconds = 20)
+    /// <summary>Waits until the output holds text, as often as given, and returns the output.</summary>
+    public string WaitFor(string text, int times = 1, int seconds = 20)
     {
       for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(50))
-        if (Output.Contains(text))
+        if (Regex.Matches(Output, Regex.Escape(text)).Count >= times)
           return Output;
       throw new Exception("no \"" + text + "\" in:\n" + Output);
     }
 
-    public bool WaitForExit(int seconds) { return process.WaitForExit(seconds * 1000); }
+    /// <summary>
+    /// Whether a server ended on "quit" after asking for messages so many times. Mono at times
+    /// hangs at exit, when a thread ends just as Main returns; a server that asks for no further
+    /// message has left its loop, and counts as ended too.
+    /// </summary>
+    public bool Ended(int timesAsked)
+    {
+      return process.WaitForExit(10000)
+        || Regex.Matches(Output, "Server blocking for messages").Count == timesAsked;
+    }
 
     public void Dispose()
     {

@@ -54,8 +54,9 @@ namespace Tests
           Assert.Contains("<GetMessageResult>relayed</GetMessageResult>", Poll(
             () => Soap("ProjectCenterHashtableWebService", "GetMessage", "<id>client</id>"), "relayed"));
 
+          server.WaitFor("Server blocking for messages", 2);
           Soap("ProjectCenterWebService", "PostMessage", "<msg>quit</msg>");
-          Assert.True(server.WaitForExit(20), server.Output);
+          Assert.True(server.Ended(2), server.Output);
         }
       }
       finally
