@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Runtime.Remoting.Activation;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -49,8 +50,12 @@ namespace Tests
       {
         server.WaitFor("Server blocking for messages");
         using (Programs client = new Programs("008_Client/Client.exe", "hello"))
+        {
           Assert.Matches("Message received from server\n+TIme elapsed : [1-9]\\d* microseconds",
             client.WaitFor(" microseconds").Replace("\r", ""));
+          Assert.Equal(0, client.Enter());
+          Assert.Single(Regex.Matches(client.Output, "Message received from server"));
+        }
         server.WaitFor("Server blocking for messages", 2);
         using (new Programs("008_Client/Client.exe", "quit"))
           Assert.True(server.Ended(2), server.Output);

@@ -89,6 +89,14 @@ namespace Tests
         || Regex.Matches(Output, "Server blocking for messages").Count == timesAsked;
     }
 
+    /// <summary>Presses Enter, waits until the program ends and returns its exit code.</summary>
+    public int Enter()
+    {
+      process.StandardInput.WriteLine();
+      Assert.True(process.WaitForExit(20000), "did not end on Enter:\n" + Output);
+      return process.ExitCode;
+    }
+
     public void Dispose()
     {
       if (!process.HasExited)

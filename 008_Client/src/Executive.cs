@@ -35,8 +35,13 @@ namespace Client
 
       hrt.Start();
       qobj.PostMessage(args[0]);
-      Timer timer = new Timer(new TimerCallback(receiver.receive), null, 0, 10);
+      // Mono's Timer.Dispose(WaitHandle) does not wait for a running callback:
+      // each receive runs under a lock that Main takes on Enter before it returns.
+      object busy = new object();
+      bool stopped = false;
+      Timer timer = new Timer(delegate(object state) { lock (busy) if (!stopped) receiver.receive(state); }, null, 0, 10);
       Console.ReadLine();
+      lock (busy) stopped = true;
       timer.Dispose();
     }
   }
