@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -66,6 +67,31 @@ namespace Tests
       {
         form.Close();
         Console.SetOut(console);
+      }
+    }
+
+    [Fact]
+    public void ReceiveRateCountsEveryMessageOfItsWindow()
+    {
+      PerfMeasForm form = new PerfMeasForm();
+      TimedSockComm comm = new TimedSockComm(true);
+      form.RegisterSockComm(comm);
+      form.Show();
+      try
+      {
+        comm.recvDelay = 1000;  // a rate for each message
+        MethodInfo received = typeof(PerfMeasForm).GetMethod("comm_gEvent",
+          BindingFlags.NonPublic | BindingFlags.Instance);
+        for (int i = 0; i < 4; ++i)
+        {
+          Thread.Sleep(250);
+          received.Invoke(form, new object[] { "message" });
+        }
+        Assert.InRange(Panel<MeasurePanel.MeasurePanel>(form, "measurePanel2").MessageRate, 2.5, 4.5);
+      }
+      finally
+      {
+        form.Close();
       }
     }
   }

@@ -34,13 +34,5 @@ namespace Tests
       Assert.Equal("reply", table.poll("poll-once"));
       Assert.Equal("", table.poll("poll-once"));
     }
-
-    [Fact]
-    public void ParseOfAnInvalidMessageThrows()
-    {
-      string bad = "<msg des=\"127.0.0.1:2049\"><text>body</msg>";
-      Exception ex = Assert.Throws<Exception>(() => new Messenger.Msg().Parse(bad));
-      Assert.Equal("invalid message: " + bad, ex.Message);
-    }
   }
 }

@@ -50,7 +50,7 @@ namespace PCServer
         return item;
       }
       public int size() { return blockingQ.Count; }
-      public void clear() { blockingQ.Clear();}
+      public void clear() { lock(blockingQ) blockingQ.Clear();}
       static Queue blockingQ = new Queue();
       static private ManualResetEvent ev = new ManualResetEvent(false);
     }

@@ -82,6 +82,6 @@ namespace BlockingQ
       return temp;
     }
     public int size() { return blockingQ.Count; }
-    public void clear() { blockingQ.Clear(); }
+    public void clear() { lock(blockingQ) blockingQ.Clear(); }
   }
 }

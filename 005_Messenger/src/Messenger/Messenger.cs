@@ -12,6 +12,7 @@ using System.IO;
 using System.Xml;
 using System.Text;
 using System.Net;
+using System.Security;
 using System.Collections;
 using BlockingQ;
 
@@ -90,7 +91,7 @@ namespace Messenger
       if (target == "")
         return "";
       int index = target.IndexOf(":");
-      if (!(index < target.Length))
+      if (index < 0 || !(index < target.Length))
         throw new Exception("invalid target format");
       target = target.Remove(index, (target.Length - index));
       return target;
@@ -103,7 +104,7 @@ namespace Messenger
         return 0;
 
       int index = target.IndexOf(":");
-      if (!(index < target.Length))
+      if (index < 0 || !(index < target.Length))
         throw new Exception("invalid target format");
       target = target.Remove(0, index + 1);
       return int.Parse(target.ToString());
@@ -154,10 +155,9 @@ namespace Messenger
      */
     public void Parse(string msg)
     {
-      // GetAttribute returns null for a missing attribute, so after parsing a message without src
-      // or des the matching field is null rather than "". Parsed parts are added to the existing
-      // MsgParts without clearing it, so a reused Msg keeps tags from earlier messages unless they
-      // are overwritten.
+      // A missing src or des attribute leaves the matching field "". Parsed parts are added to the
+      // existing MsgParts without clearing it, so a reused Msg keeps tags from earlier messages
+      // unless they are overwritten.
       StringReader sr = new StringReader(msg);
       XmlTextReader reader = new XmlTextReader(sr);
       // With no resolver, references to external DTDs or entities in incoming text are not
@@ -165,13 +165,14 @@ namespace Messenger
       reader.XmlResolver = null;
       reader.MoveToContent();
       string RootTag = reader.LocalName;
-      src_ = reader.GetAttribute("src");
-      des_ = reader.GetAttribute("des");
+      src_ = reader.GetAttribute("src") ?? "";
+      des_ = reader.GetAttribute("des") ?? "";
       try
       {
         // Each Read moves to the next node, and ReadString consumes an element's text and moves
-        // past it. The loop stops on the closing root tag, whose LocalName equals RootTag. A bare
-        // text node has an empty LocalName and is stored under "text".
+        // past it; the text is kept escaped, as MakeMsg writes parts raw. The loop stops on the
+        // closing root tag, whose LocalName equals RootTag. A bare text node has an empty LocalName
+        // and is stored under "text".
         while (reader.Read())
         {
           reader.MoveToElement();
@@ -188,21 +189,21 @@ namespace Messenger
             reader.MoveToElement();
             Tag = reader.LocalName;
             if (Tag == RootTag) break;
-            Content = reader.ReadString();
+            Content = SecurityElement.Escape(reader.ReadString());
             MsgParts[Tag] = Content;
           }
           else
           {
-            Content = reader.ReadString();
+            Content = SecurityElement.Escape(reader.ReadString());
             if (Tag == "") Tag = "text"; // text element
             MsgParts[Tag] = Content;
           }
         }
       }
-      catch
+      catch (XmlException)
       {
-        // Any reader failure is rethrown as a plain Exception that carries the whole message text.
-        // The original exception's type and details are not kept.
+        // A reader failure is rethrown as a plain Exception that carries the whole message text.
+        // The original exception's type and details are not kept; a thread abort passes through.
         throw new Exception("invalid message: " + msg);
       }
       finally

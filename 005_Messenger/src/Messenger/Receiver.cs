@@ -59,7 +59,8 @@ namespace Messenger
     {
       Clogger.Write("\r\n  Listener stopping");
       stopped = true;
-      server.Stop();
+      if (server != null)
+        server.Stop();
       if (recvSocketStatus != null) recvSocketStatus("listener stopped");
     }
 
@@ -139,8 +140,8 @@ namespace Messenger
       tlisten.IsBackground = true;
       try
       {
-        tlisten.Start();
         stopped = false;
+        tlisten.Start();
       }
       catch (System.Exception)
       {
@@ -156,7 +157,8 @@ namespace Messenger
     {
       Clogger.Write("\r\n  listener closed");
       stopped = true;
-      server.Stop();
+      if (server != null)
+        server.Stop();
       if (recvSocketStatus != null) recvSocketStatus("listener stopped");
     }
     public int ClientHandlerId

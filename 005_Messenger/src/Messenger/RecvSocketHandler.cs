@@ -44,6 +44,8 @@ namespace Messenger
         try
         {
           int count = receiveSocket.Receive(bytesReceived, 0, 1, 0);
+          if (count == 0)  // the peer closed the connection
+            throw new System.Exception("connection closed");
           chr = (char)bytesReceived[0];
           strBuilder.Append(chr);  // build message 1 char at a time until we see</msg>
           int len1 = strBuilder.Length;

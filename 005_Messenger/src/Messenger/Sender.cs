@@ -87,7 +87,7 @@ namespace Messenger
         message_.Parse(sendMsg);
         try
         {
-          if (outStream.CanWrite)
+          if (outStream != null && outStream.CanWrite)
           {
             byte[] bytesTosend = enc.GetBytes(sendMsg);
             outStream.Write(bytesTosend, 0, bytesTosend.Length);
@@ -126,7 +126,7 @@ namespace Messenger
     public virtual void clientProc()
     {
       int count = 0;
-      for (; !Connect(destIPaddr, destPort) & (count = ++count) < MaxConnectRetries; Thread.Sleep(100))
+      for (; !Connect(destIPaddr, destPort) && (count = ++count) < MaxConnectRetries; Thread.Sleep(100))
         Clogger.Write("\r\n  {0} failures to connect", count.ToString());
       if (count < MaxConnectRetries)
       {
@@ -163,7 +163,8 @@ namespace Messenger
     public void Close()
     {
       if (sendSocketStatus != null) sendSocketStatus("closing socket");
-      client.Close();
+      if (client != null)
+        client.Close();
     }
     public string destIPaddr
     {

@@ -100,7 +100,8 @@ namespace Messenger
     ~SockComm()
     {
       sender_.Close();
-      receiver_.Close();
+      if (receiver_ != null)
+        receiver_.Close();
       Clogger.Write("\r\n");
     }
     //----< wait to get a message from receive queue >--------------

@@ -237,6 +237,7 @@ namespace PerformanceTesting
 
     //----< update receiver panel message count and rate >----------
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     private void comm_gEvent(string msg)  // responds to event in SockComm
     {
       // Runs on the receiver thread once for each message that comm hands over.
@@ -253,7 +254,7 @@ namespace PerformanceTesting
       if (rdelay == 0) counts = diff;
       else if (rdelay > diff) counts = 1;
       else counts = diff / rdelay;
-      if (++countGet > counts)
+      if (++countGet >= counts)
       {
         countGet = 0;
         hrtGet.Stop();
@@ -269,6 +270,7 @@ namespace PerformanceTesting
 
     //----< update sender panel counts and rate >------------------
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     private void comm_pEvent(string msg)  // responds to event in SockComm
     {
       measurePanel1.NumberOfMessages++;
@@ -282,7 +284,7 @@ namespace PerformanceTesting
       if (delay == 0) counts = diff;
       else if (delay > diff) counts = 1;
       else counts = diff / delay;
-      if (++countPost > counts)
+      if (++countPost >= counts)
       {
         countPost = 0;
         hrtPost.Stop();
