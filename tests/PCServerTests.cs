@@ -68,6 +68,10 @@ namespace Tests
       using (Programs server = new Programs("007_PCServer/src/socketCommserver/socketCommserver.exe", ""))
       {
         server.WaitFor("Waiting for a connection...");
+        using (TcpClient reset = new TcpClient("localhost", 9000))
+          reset.LingerState = new LingerOption(true, 0);
+        server.WaitFor("Waiting for a connection...", 2);
+        Thread.Sleep(1000);  // the server takes the reset
         using (TcpClient client = new TcpClient("localhost", 9000))
         {
           NetworkStream stream = client.GetStream();

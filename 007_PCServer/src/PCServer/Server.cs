@@ -63,7 +63,8 @@ namespace PCServer
                 QueueObject qobj = new QueueObject();
                 HashtableObject hobj = new HashtableObject();
                 Server serverObj = new Server();
-                serverObj.SetUpListenerChannel();
+                if (!serverObj.SetUpListenerChannel())
+                    return;
                 
                 if (qobj.size() == 0) Console.Write("\n  Server queue is empty\n\n");
                for (; ; ) // Blocking for messages 

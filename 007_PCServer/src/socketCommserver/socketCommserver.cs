@@ -20,18 +20,25 @@ class threadproc
 
    public void proc()
    {
-      bytes = new byte[768000];
-      int num = _handler.Receive(bytes);
-      
-      char [] mes = new char[768000];
-      for (int i = 0; i < 768000; i++)
+      try
       {
-         mes[i] = (char)(bytes[i]);
-      }
+         bytes = new byte[768000];
+         int num = _handler.Receive(bytes);
 
-      byte[] msg = System.Text.Encoding.ASCII.GetBytes(mes);
-      _handler.Send(msg);
-      _handler.Shutdown(SocketShutdown.Both);
+         char [] mes = new char[768000];
+         for (int i = 0; i < 768000; i++)
+         {
+            mes[i] = (char)(bytes[i]);
+         }
+
+         byte[] msg = System.Text.Encoding.ASCII.GetBytes(mes);
+         _handler.Send(msg);
+         _handler.Shutdown(SocketShutdown.Both);
+      }
+      catch (SocketException)
+      {
+         // the client reset or dropped the connection
+      }
       _handler.Close();
    }
 }
