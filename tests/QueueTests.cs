@@ -34,5 +34,14 @@ namespace Tests
       Assert.Equal("reply", table.poll("poll-once"));
       Assert.Equal("", table.poll("poll-once"));
     }
+
+    [Fact]
+    public void InsertReplacesAMessageNotPolledYet()
+    {
+      PCServer.PCHashTable table = new PCServer.PCHashTable();
+      table.insert("unread", "first");
+      table.insert("unread", "second");
+      Assert.Equal("second", table.poll("unread"));
+    }
   }
 }

@@ -71,7 +71,7 @@ namespace PCServer
       {
         lock(m_HashTable)
         {
-          m_HashTable.Add(strKey, strValue);
+          m_HashTable[strKey] = strValue;
           m_event.Set();
         }
       }
