@@ -1,5 +1,5 @@
 /////////////////////////////////////////////////////////////////////
-// ClientHh.cs - default ClientHandler                             //
+// ClientHandler.cs - default ClientHandler                        //
 /////////////////////////////////////////////////////////////////////
 /*
  * Package Operations:
@@ -84,14 +84,14 @@ namespace Messenger
           msg = message_.GetBody();
           if (delay_ > 0)
             System.Threading.Thread.Sleep(delay_);
-          Clogger.Write("\r\n  ClientHandler #{0} : {1}", id.ToString(), msg.ToString());
+          Clogger.Write("\r\n  ClientHandler #{0} : {1}", id.ToString(), msg);
         }
         Clogger.Write("\r\n  client Processing Complete in ClientHandler #{0}", id.ToString());
       }
       catch (System.Exception)
       {
         // Any failure ends the loop, including the exception Parse throws for an invalid message.
-        Clogger.Write("\r\n" + "\n  " + "server shut down unexpectedly" + "\r\n" + "\n");
+        Clogger.Write("\r\n\n  server shut down unexpectedly\r\n\n");
       }
     }
     //----< handle server shut downs >------------------------------

@@ -107,7 +107,7 @@ namespace Messenger
       if (index < 0 || !(index < target.Length))
         throw new Exception("invalid target format");
       target = target.Remove(0, index + 1);
-      return int.Parse(target.ToString());
+      return int.Parse(target);
     }
     //----< create Xml message string >-----------------------------
 

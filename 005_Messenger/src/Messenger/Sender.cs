@@ -91,8 +91,7 @@ namespace Messenger
           {
             byte[] bytesTosend = enc.GetBytes(sendMsg);
             outStream.Write(bytesTosend, 0, bytesTosend.Length);
-            string bod;
-            bod = message_.GetBody();
+            string bod = message_.GetBody();
             if (bod == "quit")
             {
               Clogger.Write("\n  Sender quitting");
@@ -126,12 +125,11 @@ namespace Messenger
     public virtual void clientProc()
     {
       int count = 0;
-      for (; !Connect(destIPaddr, destPort) && (count = ++count) < MaxConnectRetries; Thread.Sleep(100))
+      for (; !Connect(destIPaddr, destPort) && ++count < MaxConnectRetries; Thread.Sleep(100))
         Clogger.Write("\r\n  {0} failures to connect", count.ToString());
       if (count < MaxConnectRetries)
       {
-        string URL;
-        URL = Msg.MakeTarget("127.0.0.1", 2048);
+        string target = Msg.MakeTarget("127.0.0.1", 2048);
         string msgToSend;
         try
         {
@@ -140,13 +138,13 @@ namespace Messenger
           {
             int proc = Process.GetCurrentProcess().Id;
             string sId = String.Format("client process #{0,4}", proc.ToString());
-            sId += " : " + String.Format("message #{0,2}", (i).ToString());
-            msgToSend = message_.MakeMsg(URL, URL, sId);
+            sId += " : " + String.Format("message #{0,2}", i.ToString());
+            msgToSend = message_.MakeMsg(target, target, sId);
             PostMessage(msgToSend);
             if (delay_ > 0)
               Thread.Sleep(delay_);
           }
-          msgToSend = message_.MakeMsg(URL, URL, "quit");
+          msgToSend = message_.MakeMsg(target, target, "quit");
           PostMessage(msgToSend);
         }
         catch (System.Exception)
