@@ -89,7 +89,7 @@ namespace PerformanceTesting
       //
       // connectPanel2
       //
-      this.connectPanel2.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+      this.connectPanel2.Anchor = AnchorStyles.Top | AnchorStyles.Right;
       this.connectPanel2.ButtonText = "Activate";
       this.connectPanel2.enabled = true;
       this.connectPanel2.IpAddress = "";
@@ -117,7 +117,7 @@ namespace PerformanceTesting
       //
       // measurePanel2
       //
-      this.measurePanel2.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+      this.measurePanel2.Anchor = AnchorStyles.Top | AnchorStyles.Right;
       this.measurePanel2.ButtonText = "Start";
       this.measurePanel2.Label = "MeasurePanel";
       this.measurePanel2.Location = new System.Drawing.Point(424, 160);
@@ -138,7 +138,7 @@ namespace PerformanceTesting
       this.Controls.Add(this.connectPanel1);
       this.Controls.Add(this.measurePanel2);
       this.Controls.Add(this.measurePanel1);
-      this.FormBorderStyle = ((System.Windows.Forms.FormBorderStyle)((System.Windows.Forms.FormBorderStyle.FixedSingle)));
+      this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
       this.Name = "PerfMeasForm";
       this.Text = "PerfMeasForm";
       this.Load += new System.EventHandler(this.PerfMeasForm_Load);
@@ -250,10 +250,10 @@ namespace PerformanceTesting
       int rdelay = comm.recvDelay;
       if (rdelay < comm.sendDelay) rdelay = comm.sendDelay;
       int counts;
-      int diff = 200;
-      if (rdelay == 0) counts = diff;
-      else if (rdelay > diff) counts = 1;
-      else counts = diff / rdelay;
+      int maxCounts = 200;
+      if (rdelay == 0) counts = maxCounts;
+      else if (rdelay > maxCounts) counts = 1;
+      else counts = maxCounts / rdelay;
       if (++countGet >= counts)
       {
         countGet = 0;
@@ -280,10 +280,10 @@ namespace PerformanceTesting
       // receive side.
       int delay = comm.sendDelay;
       int counts;
-      int diff = 200;
-      if (delay == 0) counts = diff;
-      else if (delay > diff) counts = 1;
-      else counts = diff / delay;
+      int maxCounts = 200;
+      if (delay == 0) counts = maxCounts;
+      else if (delay > maxCounts) counts = 1;
+      else counts = maxCounts / delay;
       if (++countPost >= counts)
       {
         countPost = 0;

@@ -95,11 +95,11 @@ namespace PerformanceTesting
   class Worker
   {
     /// <summary>
-    /// The timed work builds a string of exactly 1048576 characters: b1 and b2 together are n
-    /// characters, and 1048576 − n letters fill the rest. The total stays within sb's maximum
-    /// capacity of 1060900. The received message is parsed only after the clock stops, its
-    /// elapsedTime is replaced with the measured microseconds, and the result is printed to the
-    /// console.
+    /// The timed work builds a string of exactly 1048576 characters: head and tail together are
+    /// wrapLength characters, and 1048576 − wrapLength letters fill the rest. The total stays
+    /// within sb's maximum capacity of 1060900. The received message is parsed only after the
+    /// clock stops, its elapsedTime is replaced with the measured microseconds, and the result is
+    /// printed to the console.
     /// </summary>
     internal static void doWork(string msg)
     {
@@ -107,22 +107,19 @@ namespace PerformanceTesting
       Messenger.TimeHandler tHdlr = new Messenger.TimeHandler();
       tHdlr.Start();  // start clock
       StringBuilder sb = new StringBuilder(100, 1060900);
-      string b1 = "<? xml ver \"1.0 \"?><root><message>";
-      string b2 = "</message></root>";
-      string b = b1 + b2;
-      decimal n = b.Length;
-      StringBuilder sb_ = new StringBuilder(100, 1048576);
-      decimal k = 1048576;
-      decimal l = k - n;
-      for (decimal i = 0; i < l; i++)
+      string head = "<? xml ver \"1.0 \"?><root><message>";
+      string tail = "</message></root>";
+      decimal wrapLength = (head + tail).Length;
+      StringBuilder fill = new StringBuilder(100, 1048576);
+      decimal totalLength = 1048576;
+      decimal fillLength = totalLength - wrapLength;
+      for (decimal i = 0; i < fillLength; i++)
       {
-        sb_.Append("a");
+        fill.Append("a");
       }
-      sb.Append(b1);
-      sb.Append(sb_);
-      sb.Append(b2);
-
-      decimal temp = sb.Length;
+      sb.Append(head);
+      sb.Append(fill);
+      sb.Append(tail);
 
       ulong microsecs = tHdlr.Stop();  // stop clock
       Messenger.Msg tmsg = new Messenger.Msg();
