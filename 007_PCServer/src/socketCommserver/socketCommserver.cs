@@ -10,7 +10,6 @@ namespace socketCommserver
 class threadproc
 {
    byte[] bytes = null;
-   string data = null;
    Socket _handler = null;
 
    public threadproc(Socket handler) 
@@ -23,7 +22,7 @@ class threadproc
       try
       {
          bytes = new byte[768000];
-         int num = _handler.Receive(bytes);
+         _handler.Receive(bytes);
 
          char [] mes = new char[768000];
          for (int i = 0; i < 768000; i++)
@@ -50,7 +49,6 @@ class server
     {   
    Console.WriteLine("Project Center Multi-Client Socket Server Prototype");
    Console.WriteLine("===================================================");
-   Encoding encoding = Encoding.ASCII;
    Thread.CurrentThread.CurrentCulture=System.Globalization.CultureInfo.InvariantCulture;
    // Establish the local endpoint for the socket, at the address of HostName from
    // socketCommserver.exe.config, or of this host's name where that is not set.
@@ -75,9 +73,9 @@ class server
          Console.WriteLine("Waiting for a connection...");
          Socket handler = listener.Accept();
 
-         threadproc msg = new threadproc(handler);
+         threadproc connection = new threadproc(handler);
 
-         Thread tx = new Thread(new ThreadStart(msg.proc));
+         Thread tx = new Thread(new ThreadStart(connection.proc));
          tx.Start();
       }
 
