@@ -3,7 +3,6 @@
  * the timer and prints the elapsed microseconds; errors go to a dialog box.
  */
 using System;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace Client
@@ -31,8 +30,7 @@ namespace Client
             {
                 if (ht.size() != 0)
                 {
-                    String message_received =
-                              ht.GetMessage("client");
+                    ht.GetMessage("client");
                     // Stopping after GetMessage keeps the fetch inside the measured round trip.
                     ulong time_elapsed = hrt.Stop();
                     Console.WriteLine
