@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Runtime.Remoting.Activation;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -54,7 +53,7 @@ namespace Tests
           Assert.Matches("Message received from server\n+TIme elapsed : [1-9]\\d* microseconds",
             client.WaitFor(" microseconds").Replace("\r", ""));
           Assert.Equal(0, client.Enter());
-          Assert.Single(Regex.Matches(client.Output, "Message received from server"));
+          Assert.Equal(1, client.Times("Message received from server"));
         }
         server.WaitFor("Server blocking for messages", 2);
         using (new Programs("008_Client/Client.exe", "quit"))

@@ -69,11 +69,14 @@ namespace Tests
 
     public string Output { get { lock (output) return output.ToString(); } }
 
+    /// <summary>How often the output holds text.</summary>
+    public int Times(string text) { return Regex.Matches(Output, Regex.Escape(text)).Count; }
+
     /// <summary>Waits until the output holds text, as often as given, and returns the output.</summary>
     public string WaitFor(string text, int times = 1, int seconds = 20)
     {
       for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(50))
-        if (Regex.Matches(Output, Regex.Escape(text)).Count >= times)
+        if (Times(text) >= times)
           return Output;
       throw new Exception("no \"" + text + "\" in:\n" + Output);
     }
@@ -86,7 +89,7 @@ namespace Tests
     public bool Ended(int timesAsked)
     {
       return process.WaitForExit(10000)
-        || Regex.Matches(Output, "Server blocking for messages").Count == timesAsked;
+        || Times("Server blocking for messages") == timesAsked;
     }
 
     /// <summary>Presses Enter, waits until the program ends and returns its exit code.</summary>
